@@ -1102,7 +1102,7 @@ namespace MgLive_COM
                             string mgstr = gstrVersionNo + " " + cropFaceRect.X + "," + cropFaceRect.Y + "," + cropFaceRect.Width + "," + cropFaceRect.Height;
                             buff1 = new byte[newlength + 256];
                             UInt32 embedlength = 0;
-                            MglEmbedString2Jpg(buff, (uint)newlength, Encoding.ASCII.GetBytes(mgstr), buff1, ref embedlength);
+                            MglEmbedString2Jpg(buff, (uint)newlength, Encoding.ASCII.GetBytes(mgstr + "\0"), buff1, ref embedlength);
 
                             if (!Directory.Exists(install_path + "WaterMark\\"))
                             {
@@ -1189,7 +1189,7 @@ namespace MgLive_COM
                             string mgstr = gstrVersionNo + " " + frame.FacePosition.X + "," + frame.FacePosition.Y + "," + frame.FacePosition.Width + "," + frame.FacePosition.Height;
                             buff1 = new byte[newlength + 256];
                             UInt32 embedlength = 0;
-                            MglEmbedString2Jpg(buff, (uint)newlength, Encoding.ASCII.GetBytes(mgstr), buff1, ref embedlength);
+                            MglEmbedString2Jpg(buff, (uint)newlength, Encoding.ASCII.GetBytes(mgstr + "\0"), buff1, ref embedlength);
 
                             if (!Directory.Exists(install_path + "WaterMark\\"))
                             {
@@ -1443,8 +1443,7 @@ namespace MgLive_COM
             try
             {
                 string path = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-                path = path.Substring(8, path.Length - 8);    // 8是file:/// 的长度
-                string dir = Path.GetDirectoryName(path);
+                string dir = Path.GetDirectoryName(new Uri(path).LocalPath);
 
                 if (dir[dir.Length - 1] != '\\')
                 {
