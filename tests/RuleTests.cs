@@ -28,6 +28,18 @@ namespace MgLive_COM.Tests
             }
         }
 
+        [Fact]
+        public void StartFailsOnUnreadablePicture()
+        {
+            using (Host host = new Host())
+            {
+                string camera = host.AddCamera("Front", JobTests.Grey);
+                File.WriteAllText(Path.Combine(camera, "1.png"), "not a picture");
+                Assert.Equal(-2, host.InitAndStart(Host.Params()));
+                Assert.Equal("摄像头无法使用", host.Label);
+            }
+        }
+
         // RollCamera 从 Init 选中的摄像头换到下一个, 返回值因此指明 Init 选了哪一个
         [Theory]
         [InlineData("12345678", 1)]
