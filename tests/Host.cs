@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading;
@@ -15,7 +14,7 @@ namespace MgLive_COM.Tests
     internal sealed class Host : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "mglive-tests-" + Guid.NewGuid().ToString("N"));
-        public readonly BlockingCollection<string> Results = new BlockingCollection<string>();
+        private readonly BlockingCollection<string> results = new BlockingCollection<string>();
         private readonly Thread thread;
         private Form form;
         private Control control;
@@ -32,7 +31,7 @@ namespace MgLive_COM.Tests
                 this.control = new Control();
                 if (withEvent)
                 {
-                    this.control.DetectEndedEvent = json => this.Results.Add(json);
+                    this.control.DetectEndedEvent = json => this.results.Add(json);
                 }
                 this.form.Controls.Add(this.control);
                 this.form.Load += (sender, e) => ready.Set();
@@ -122,7 +121,7 @@ namespace MgLive_COM.Tests
         public JObject Result(int seconds = 20)
         {
             string json;
-            return this.Results.TryTake(out json, seconds * 1000) ? JObject.Parse(json) : null;
+            return this.results.TryTake(out json, seconds * 1000) ? JObject.Parse(json) : null;
         }
 
         public void Dispose()

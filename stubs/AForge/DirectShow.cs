@@ -116,7 +116,7 @@ namespace AForge.Video.DirectShow
         public void WaitForStop()
         {
             Thread running = this.thread;
-            if (running != null && running != Thread.CurrentThread)
+            if (running != null)
             {
                 running.Join();
                 this.thread = null;
