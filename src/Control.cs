@@ -65,6 +65,7 @@ namespace MgLive_COM
         private object cntlock = new object();
         private static string install_path = "";
         private StreamWriter log;
+        private object loglock = new object();
 
         public VideoFileWriter vmaker;
         public IntPtr handle = IntPtr.Zero;
@@ -299,6 +300,7 @@ namespace MgLive_COM
                 }
                 StreamReader FileReader = new StreamReader(path);
                 string configstring = FileReader.ReadToEnd();
+                FileReader.Close();
 
                 appconfig = JsonConvert.DeserializeObject<AppConfig>(configstring);
 
@@ -496,10 +498,13 @@ namespace MgLive_COM
                 {
                     detector.Release();
                 }
-                if (log != null)
+                lock (loglock)
                 {
-                    log.Close();
-                    log = null;
+                    if (log != null)
+                    {
+                        log.Close();
+                        log = null;
+                    }
                 }
                 try
                 {
@@ -535,6 +540,10 @@ namespace MgLive_COM
                 {
                     this.detector.Detect(smallimage);
                 }
+                else
+                {
+                    smallimage.Dispose();
+                }
                 image.RotateFlip(RotateFlipType.RotateNoneFlipX);
             }
             catch
@@ -553,6 +562,11 @@ namespace MgLive_COM
                     vmaker = new VideoFileWriter();
                     if (param.VideoSavePath.Contains("\\") || param.VideoSavePath.Contains("/"))
                     {
+                        // 路径来自网页: 只保存在 videos 文件夹内
+                        if (!Path.GetFullPath(param.VideoSavePath).StartsWith(Path.GetFullPath(Control.install_path + "videos\\"), StringComparison.OrdinalIgnoreCase))
+                        {
+                            throw new UnauthorizedAccessException(param.VideoSavePath);
+                        }
                         vmaker.Open(param.VideoSavePath, image.Width, image.Height, 25, VideoCodec.MPEG4);
                         result.VideoPath = param.VideoSavePath;
                         isVmakerAvailable = true;
@@ -571,6 +585,7 @@ namespace MgLive_COM
                     Bitmap img = new Bitmap(image);
                     // 这里的image需要new一个 否则视频将出现鬼影
                     vmaker.WriteVideoFrame(img);
+                    img.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1227,10 +1242,10 @@ namespace MgLive_COM
 
                             deltaImage deltamsg = new deltaImage();
                             deltamsg.rect = new float[]{
-                                cropFaceRect.X,
-                                cropFaceRect.Y,
-                                cropFaceRect.Width,
-                                cropFaceRect.Height};
+                                frame.FacePosition.X,
+                                frame.FacePosition.Y,
+                                frame.FacePosition.Width,
+                                frame.FacePosition.Height};
                             deltamsg.checksum = BitConverter.ToString(bt).Replace("-", string.Empty);
                             deltamsg.quality = frame.Face.Quality;
 
@@ -1273,9 +1288,6 @@ namespace MgLive_COM
 
                         string s2 = System.Convert.ToBase64String(vbuff);
                         s2 += ",";
-                        result.ValidFaceRawImage.ImageBase64String = s2;
-                        result.ValidFaceRawImage.ImageBase64String += s2;
-                        result.ValidFaceRawImage.ImageBase64String += s2;
                         result.ValidFaceRawImage.ImageBase64String += s2;
                     }
                 }
@@ -1461,12 +1473,15 @@ namespace MgLive_COM
         {
             try
             {
-                if (log == null)
+                lock (loglock)
                 {
-                    log = new StreamWriter(install_path + "FPP_MegLive_RunTime.txt", true);
+                    if (log == null)
+                    {
+                        log = new StreamWriter(install_path + "FPP_MegLive_RunTime.txt", true);
+                    }
+                    log.WriteLine("[{0}] -> {1}, [type]: {2}, [detail]: {3}", System.DateTime.Now.ToString(), func, type, message);
+                    log.Flush();
                 }
-                log.WriteLine("[{0}] -> {1}, [type]: {2}, [detail]: {3}", System.DateTime.Now.ToString(), func, type, message);
-                log.Flush();
             }
             catch
             {

@@ -90,6 +90,8 @@ namespace MgLive_COM.Tests
                 Jpeg(result["RawFaceImage"]);
                 Assert.Equal("230,90,180,180", (string)result["CroppedFaceImage"]["FaceRect"]);
                 Assert.Equal(128, (double)result["FaceAttribute"]["Brightness"], 0);
+                // 预检时替身保留的 5 个有效帧, 各一张
+                Assert.Equal(5, ((string)result["ValidFaceRawImage"]["ImageBase64String"]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
             }
         }
 
@@ -146,12 +148,19 @@ namespace MgLive_COM.Tests
             using (Host host = new Host())
             {
                 host.AddCamera("Front", Grey, Inverse);
-                string video = Path.Combine(host.Dir, "check.mp4");
+                string video = Path.Combine(Path.GetDirectoryName(typeof(Control).Assembly.Location), "videos", Path.GetFileName(host.Dir) + ".mp4");
                 Assert.Equal(0, host.InitAndStart(Host.Params(new { VideoSavePath = video })));
                 JObject result = host.Result();
                 Assert.Equal(video, (string)result["VideoPath"]);
                 byte[] mp4 = File.ReadAllBytes(video);
+                File.Delete(video);
                 Assert.Equal("ftyp", Encoding.ASCII.GetString(mp4, 4, 4));
+
+                // videos 文件夹以外的路径不录制
+                string outside = Path.Combine(host.Dir, "check.mp4");
+                Assert.Equal(0, host.InitAndStart(Host.Params(new { VideoSavePath = outside })));
+                Assert.Equal("", (string)host.Result()["VideoPath"]);
+                Assert.False(File.Exists(outside));
             }
         }
 

@@ -71,13 +71,15 @@ namespace mglive
             }
         }
 
-        // 交给工作线程判断, 立即返回; 上一帧还在判断时丢弃这一帧
+        // 交给工作线程判断, 立即返回; 上一帧还在判断时丢弃这一帧。
+        // 检测器接管该帧: 不留作有效帧的, 判断后即释放
         public void Detect(Bitmap image)
         {
             lock (this.sync)
             {
                 if (this.released || this.busy)
                 {
+                    image.Dispose();
                     return;
                 }
                 this.busy = true;
@@ -141,6 +143,10 @@ namespace mglive
                     lock (this.sync)
                     {
                         this.busy = false;
+                        if (!this.ValidFrame.Exists(f => f.Image == image))
+                        {
+                            image.Dispose();
+                        }
                     }
                 }
             }
@@ -163,6 +169,10 @@ namespace mglive
                         this.ValidFrame.Insert(i < 0 ? this.ValidFrame.Count : i, frame);
                         if (this.ValidFrame.Count > MaxValidFrames)
                         {
+                            if (this.ValidFrame[MaxValidFrames] != frame)
+                            {
+                                this.ValidFrame[MaxValidFrames].Image.Dispose();
+                            }
                             this.ValidFrame.RemoveAt(MaxValidFrames);
                         }
                     }
