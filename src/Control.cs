@@ -173,7 +173,7 @@ namespace MgLive_COM
                 }
                 catch
                 {
-                    width = Convert.ToInt32(DefaultOptions.Width);
+                    width = DefaultOptions.Width;
                 }
 
                 try
@@ -182,17 +182,17 @@ namespace MgLive_COM
                 }
                 catch
                 {
-                    height = Convert.ToInt32(DefaultOptions.Height);
+                    height = DefaultOptions.Height;
                 }
 
-                double wscale_now = (double)width / (double)800.0;
-                double hscale_now = (double)height / (double)600.0;
-                double final_scale = wscale_now == hscale_now ? hscale_now : (height - 150) / (double)450.0 ;
+                double wscale_now = (double)width / DefaultOptions.Width;
+                double hscale_now = (double)height / DefaultOptions.Height;
+                double final_scale = wscale_now == hscale_now ? hscale_now : (height - 150) / 450.0;
 
                 this.SuspendLayout();
 
                 this.Size = new Size(width, height);
-                this.VideoPlayer.Size = new Size((int)(800 * wscale_now), (int)(450 * final_scale));
+                this.VideoPlayer.Size = new Size((int)(DefaultOptions.Width * wscale_now), (int)(450 * final_scale));
                 this.UiPanel.Parent = this.VideoPlayer;
                 this.UiPanel.Location = new Point(0, 0);
                 this.UiPanel.Size = new Size(this.VideoPlayer.Size.Width, this.VideoPlayer.Size.Height);
@@ -530,9 +530,9 @@ namespace MgLive_COM
         {
             try
             {
-                double scale = Convert.ToDouble(param.ImageScalePercent) / (double)100.0;
-                int newwidth = Convert.ToInt32((double)image.Width * scale);
-                int newheight = Convert.ToInt32((double)image.Height * scale);
+                double scale = Convert.ToDouble(param.ImageScalePercent) / 100.0;
+                int newwidth = Convert.ToInt32(image.Width * scale);
+                int newheight = Convert.ToInt32(image.Height * scale);
 
                 Bitmap smallimage = new Bitmap(image, newwidth, newheight);
 
@@ -601,8 +601,7 @@ namespace MgLive_COM
         {
             try
             {
-                Thread m_Async = new Thread(ts);
-                m_Async.Start();
+                new Thread(ts).Start();
             }
             catch (Exception e)
             {
@@ -1091,8 +1090,7 @@ namespace MgLive_COM
                     fullImage.Read(buff, 0, (int)fullImage.Length);
                     fullImage.Close();
 
-                    string s1 = System.Convert.ToBase64String(buff);
-                    result.RawFaceImage.ImageBase64String = s1;
+                    result.RawFaceImage.ImageBase64String = System.Convert.ToBase64String(buff);
                 }
 
                 cropFaceRect = new Rectangle();
@@ -1103,7 +1101,7 @@ namespace MgLive_COM
                 {
                     cropImg.Save(cropimage, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                    long newlength = (int)cropimage.Length;
+                    long newlength = cropimage.Length;
                     byte[] buff = new Byte[cropimage.Length];
 
                     cropimage.Position = 0;
@@ -1133,7 +1131,7 @@ namespace MgLive_COM
                             }
                             System.IO.File.WriteAllBytes(install_path + "WaterMark\\CropSize.jpeg", buff1);
 
-                            buff = new byte[(int)embedlength];
+                            buff = new byte[embedlength];
                             Array.Copy(buff1, buff, embedlength);
                             newlength = embedlength;
                         }
@@ -1181,8 +1179,7 @@ namespace MgLive_COM
                         }
                     }
 
-                    string imagetype = Convert.ToBase64String(buff);
-                    result.CroppedFaceImage.ImageBase64String = imagetype;
+                    result.CroppedFaceImage.ImageBase64String = Convert.ToBase64String(buff);
                 }
                 result.CroppedFaceImage.FaceRect = cropFaceRect.X + "," + cropFaceRect.Y + "," + cropFaceRect.Width + "," + cropFaceRect.Height;
 
@@ -1220,7 +1217,7 @@ namespace MgLive_COM
                             }
                             System.IO.File.WriteAllBytes(install_path + "WaterMark\\FullSize.jpeg", buff1);
 
-                            buff = new byte[(int)embedlength];
+                            buff = new byte[embedlength];
                             Array.Copy(buff1, buff, embedlength);
                             newlength = embedlength;
                         }
@@ -1266,19 +1263,17 @@ namespace MgLive_COM
                         {
                         }
                     }
-                    string imagetype = Convert.ToBase64String(buff);
-                    result.FullSizeImage.ImageBase64String = imagetype;
+                    result.FullSizeImage.ImageBase64String = Convert.ToBase64String(buff);
                 }
                 result.FullSizeImage.FaceRect = frame.FacePosition.X + "," + frame.FacePosition.Y + "," + frame.FacePosition.Width + "," + frame.FacePosition.Height;
                 result.Quality = frame.Face.Quality;
                 result.FaceAttribute = frame.Face;
 
-                DetectionFrame vframe = new DetectionFrame();
-                foreach(DetectionFrame vframe1 in detector.ValidFrame)
+                foreach(DetectionFrame vframe in detector.ValidFrame)
                 {
-                using (Stream vrawImage = new MemoryStream())
+                    using (Stream vrawImage = new MemoryStream())
                     {
-                        vframe1.Image.Save(vrawImage, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        vframe.Image.Save(vrawImage, System.Drawing.Imaging.ImageFormat.Jpeg);
                         int vlength = (int)vrawImage.Length;
                         byte[] vbuff = new Byte[vlength];
 
