@@ -1066,7 +1066,7 @@ namespace MgLive_COM
         [DllImport("mgliveness.dll", EntryPoint = "mgl_release_handle", CallingConvention = CallingConvention.Cdecl)]
         static private extern MGL_RETCODE MglReleaseHandle(IntPtr handle);
         [DllImport("mgliveness.dll", EntryPoint = "mgl_reset", CallingConvention = CallingConvention.Cdecl)]
-        static private extern MGL_RETCODE MglRest(IntPtr handle);
+        static private extern MGL_RETCODE MglReset(IntPtr handle);
         [DllImport("mgliveness.dll", EntryPoint = "mgl_get_version", CallingConvention = CallingConvention.Cdecl)]
         static private extern IntPtr MglGetVersion();
 
@@ -1299,13 +1299,13 @@ namespace MgLive_COM
                 int index = -1;
                 int cnt = 0;
 
-                foreach (FilterInfo i in devices)
+                foreach (FilterInfo device in devices)
                 {
-                    int vidindex = i.MonikerString.IndexOf("vid", StringComparison.OrdinalIgnoreCase);
-                    int pidindex = i.MonikerString.IndexOf("pid", StringComparison.OrdinalIgnoreCase);
+                    int vidindex = device.MonikerString.IndexOf("vid", StringComparison.OrdinalIgnoreCase);
+                    int pidindex = device.MonikerString.IndexOf("pid", StringComparison.OrdinalIgnoreCase);
                     if (vidindex >= 0 && pidindex >= 0)
                     {
-                        if ((i.MonikerString.Substring(vidindex + 4, 4) + i.MonikerString.Substring(pidindex + 4, 4)).ToLower().Equals(nameOrVidPid.ToLower()))
+                        if ((device.MonikerString.Substring(vidindex + 4, 4) + device.MonikerString.Substring(pidindex + 4, 4)).ToLower().Equals(nameOrVidPid.ToLower()))
                         {
                             index = cnt;
                             break;
@@ -1315,9 +1315,9 @@ namespace MgLive_COM
                 }
                 if(index == -1){
                     cnt = 0;
-                    foreach (FilterInfo i in devices)
+                    foreach (FilterInfo device in devices)
                     {
-                        if (i.MonikerString.ToLower().Equals(nameOrVidPid.ToLower()))
+                        if (device.MonikerString.ToLower().Equals(nameOrVidPid.ToLower()))
                         {
                             index = cnt;
                             break;
@@ -1328,9 +1328,9 @@ namespace MgLive_COM
                 if (index == -1)
                 {
                     cnt = 0;
-                    foreach (FilterInfo i in devices)
+                    foreach (FilterInfo device in devices)
                     {
-                        if (i.Name.ToLower().Contains(nameOrVidPid.ToLower()))
+                        if (device.Name.ToLower().Contains(nameOrVidPid.ToLower()))
                         {
                             index = cnt;
                             break;
@@ -1349,18 +1349,18 @@ namespace MgLive_COM
                     return;
                 }
 
-                int i1 = 0;
+                int i = 0;
                 for (int j = 0; j < cam.VideoCapabilities.Length; j++)
                 {
                     Size size = cam.VideoCapabilities[j].FrameSize;
                     Log("VideoDeviceSolution", "Debug", "Height:" + size.Height.ToString() + " Width:" + size.Width.ToString());
                     if (size.Height == appconfig.VideoHeight && size.Width == appconfig.VideoWidth)
                     {
-                        i1 = j;
+                        i = j;
                     }
                 }
-                Log("select resolution", "index", i1.ToString());
-                cam.VideoResolution = cam.VideoCapabilities[i1];
+                Log("select resolution", "index", i.ToString());
+                cam.VideoResolution = cam.VideoCapabilities[i];
                 Log("resolution", "Size", "Width:" + cam.VideoResolution.FrameSize.Width + " Height:" + cam.VideoResolution.FrameSize.Height);
                 cam.VideoSourceError += this.Source_VideoSourceError;
                 this.VideoPlayer.VideoSource = cam;
