@@ -73,10 +73,10 @@ namespace MgLive_COM
             // labelCopyright
             // 
             this.labelCopyright.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.labelCopyright.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(244)))), ((int)(((byte)(83)))), ((int)(((byte)(83)))));
+            this.labelCopyright.ForeColor = System.Drawing.Color.White;
             this.labelCopyright.Location = new System.Drawing.Point(209, 108);
             this.labelCopyright.Name = "labelCopyright";
-            this.labelCopyright.Size = new System.Drawing.Size(500, 20);
+            this.labelCopyright.Size = new System.Drawing.Size(540, 20);
             this.labelCopyright.TabIndex = 15;
             this.labelCopyright.Text = "Powered by FaceID";
             this.labelCopyright.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
@@ -117,18 +117,6 @@ namespace MgLive_COM
             this.UiPanel.Name = "UiPanel";
             this.UiPanel.Size = new System.Drawing.Size(728, 652);
             this.UiPanel.TabIndex = 16;
-            // 
-            // labelCopyright
-            // 
-            this.labelCopyright.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.labelCopyright.ForeColor = System.Drawing.Color.White;
-            this.labelCopyright.Location = new System.Drawing.Point(209, 108);
-            this.labelCopyright.Name = "labelCopyright";
-            this.labelCopyright.Size = new System.Drawing.Size(540, 20);
-            this.labelCopyright.TabIndex = 15;
-            this.labelCopyright.Text = "Powered by FaceID";
-            this.labelCopyright.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            this.labelCopyright.Visible = false;
             // 
             // Control
             // 
