@@ -1075,14 +1075,12 @@ namespace MgLive_COM
         {
             try
             {
-                Image targetimg = frame.Image;
-
                 Rectangle cropFaceRect;
 
                 //原图
                 using (Stream fullImage = new MemoryStream())
                 {
-                    targetimg.Save(fullImage, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    frame.Image.Save(fullImage, System.Drawing.Imaging.ImageFormat.Jpeg);
                     int length = (int)fullImage.Length;
                     byte[] buff = new Byte[length];
 
